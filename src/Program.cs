@@ -1,0 +1,22 @@
+using System;
+using System.Windows.Forms;
+
+namespace ZalreRia
+{
+    /// <summary>
+    /// Entry point that opens the capture window.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// アプリケーションのメイン エントリ ポイントです。
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new Form1());
+        }
+    }
+}
