@@ -130,8 +130,8 @@ namespace ZalreRia
             ptr = bmpData.Scan0;
 
             //1フレーム分、視聴データをうけるまで待つ
-            while (serialPort1.BytesToRead < length) { ; }
-            serialPort1.Read(rsvTemp, 0, length);
+            int received = 0;
+            while (received < length) received += serialPort1.Read(rsvTemp, received, length - received);
           
             //通信データからYUVを取り出し、RGB画像にする。
             setYUV();
