@@ -104,8 +104,8 @@ namespace ZalreRia
         {
          
             // The flag also acts as a busy guard: getPicture sets it to STOP while it runs, so a
-            // tick that arrives during a frame does nothing.
-            if(statusFlug=="START")
+            // tick that arrives during a frame does nothing. Before OPEN, START waits for the port.
+            if(statusFlug=="START" && serialPort1.IsOpen)
             getPicture();
         }
 
@@ -600,6 +600,8 @@ namespace ZalreRia
                private void button3_Click(object sender, EventArgs e)
                {
                    // シリアルポートを開いた状態にする
+                   // A second OPEN closes the port first, then opens the one named in the box.
+                   if (serialPort1.IsOpen) serialPort1.Close();
                    serialPort1.PortName = comTextBox.Text;
                    serialPort1.Open();
 

@@ -52,6 +52,11 @@ namespace ZalreRia.Tests
             open(picture());
             Assert.True(waitFor(() => packets.Count >= 2));
             Assert.Equal(new[] { "AA 03 04 D4 00", "AA 06 03 00 00 A0 78 05" }, packets.ToArray());
+
+            // A second OPEN opens the port again and sends both packets again.
+            ((Button)form.Controls["button3"]).PerformClick();
+            Assert.True(waitFor(() => packets.Count >= 4));
+            Assert.Equal(new[] { "AA 03 04 D4 00", "AA 06 03 00 00 A0 78 05" }, packets.GetRange(2, 2).ToArray());
         }
 
         [Fact]
@@ -68,6 +73,16 @@ namespace ZalreRia.Tests
             Assert.InRange(inside.R, skin.R - 3, skin.R + 3);
             Assert.InRange(inside.G, skin.G - 3, skin.G + 3);
             Assert.InRange(inside.B, skin.B - 3, skin.B + 3);
+        }
+
+        [Fact]
+        public void StartBeforeOpenWaitsForThePort()
+        {
+            form = new Form1();
+            form.Show();
+            ((Button)form.Controls["button1"]).PerformClick();
+            waitFor(() => false, 300);
+            Assert.Equal("", form.Controls["textBox1"].Text);
         }
 
         [Fact]
