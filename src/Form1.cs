@@ -10,7 +10,7 @@ namespace ZalreRia
 {
     public partial class Form1 : Form
     {
-        String statusFlug;
+        String statusFlag;
         int length;
         int pictureWidth;
         int pictureHeight;
@@ -20,7 +20,7 @@ namespace ZalreRia
         IntPtr ptr;
         int numBytes;
         byte[] rgbValues ;
-        byte[] rsvTemp;
+        byte[] rcvTemp;
         /// <summary>
         /// Only the odd offsets of this buffer are written, copying each frame's luma bytes.
         /// </summary>
@@ -35,9 +35,9 @@ namespace ZalreRia
         /// </summary>
         byte[,] work5;
         byte[] p9;
-        int boderDir;
-        int boderNum;
-        int [] boderLength;
+        int borderDir;
+        int borderNum;
+        int [] borderLength;
 
         public Form1()
         {
@@ -56,7 +56,7 @@ namespace ZalreRia
             timer1.Enabled=true ;
             timer1.Interval=50;
 
-            statusFlug="STOP" ;
+            statusFlag="STOP" ;
             // One frame is 80x60 pixels at two bytes per pixel, so 9600 bytes, taken as 4-byte
             // groups that each cover two pixels.
             length=9600;
@@ -70,7 +70,7 @@ namespace ZalreRia
             rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
 
             rgbValues = new byte[numBytes];
-            rsvTemp = new byte[length];
+            rcvTemp = new byte[length];
 
 
             // 新しいWidth,Heightを設定
@@ -84,7 +84,7 @@ namespace ZalreRia
             
             p9 = new byte[9];
             // The index is the outline number, so up to 299 outlines can be stored.
-            boderLength = new int[300];
+            borderLength = new int[300];
 
 
 
@@ -92,12 +92,12 @@ namespace ZalreRia
 
         private void button1_Click(object sender, EventArgs e)
         {
-            statusFlug="START";
+            statusFlag="START";
         }
 
         private void button2_Click(object sender, EventArgs e)
         {
-            statusFlug="STOP";
+            statusFlag="STOP";
         }
 
         private void timer1_Tick(object sender, EventArgs e)
@@ -105,7 +105,7 @@ namespace ZalreRia
          
             // The flag also acts as a busy guard: getPicture sets it to STOP while it runs, so a
             // tick that arrives during a frame does nothing. Before OPEN, START waits for the port.
-            if(statusFlug=="START" && serialPort1.IsOpen)
+            if(statusFlag=="START" && serialPort1.IsOpen)
             getPicture();
         }
 
@@ -119,7 +119,7 @@ namespace ZalreRia
             
             // STOP is set before the work starts, so pressing STOP during a frame is overwritten
             // by the START at the end.
-            statusFlug="STOP";
+            statusFlag="STOP";
             com10();
             //bitmap表示
             pictureBox1.Image = bmp;
@@ -131,7 +131,7 @@ namespace ZalreRia
 
             //1フレーム分、視聴データをうけるまで待つ
             int received = 0;
-            while (received < length) received += serialPort1.Read(rsvTemp, received, length - received);
+            while (received < length) received += serialPort1.Read(rcvTemp, received, length - received);
           
             //通信データからYUVを取り出し、RGB画像にする。
             setYUV();
@@ -147,7 +147,7 @@ namespace ZalreRia
             contract(work3, work4);
 
             //境界線追跡
-            boder8(work4, work5);
+            border8(work4, work5);
 
             // The red drawing has to come after setYUV and before the copy into the bitmap, or the
             // colour image would overwrite it.
@@ -159,7 +159,7 @@ namespace ZalreRia
             //画像ファイル「再描画」//リフレッシュ
             pictureBox1.Refresh();
             
-            statusFlug="START";
+            statusFlag="START";
 
 
         }
@@ -181,31 +181,31 @@ namespace ZalreRia
                 // G = 1.164(Y - 16) - 0.391(Cb - 128) - 0.813(Cr - 128)
                 // B = 1.164(Y - 16) + 2.018(Cb - 128) 
 
-                aa = rsvTemp[counter];
-                cc = rsvTemp[counter + 1];
-                bb = rsvTemp[counter + 2];
+                aa = rcvTemp[counter];
+                cc = rcvTemp[counter + 1];
+                bb = rcvTemp[counter + 2];
    
                 R    = (1.164 * (cc - 16) + 1.596 * (bb - 128));
                 G    = (1.164 * (cc - 16) - 0.391 * (aa - 128) - 0.813 * (bb - 128));
                 B    = (1.164 * (cc - 16) + 2.018 * (aa - 128));
 
-                oldValue[counter + 1] = rsvTemp[counter + 1];
+                oldValue[counter + 1] = rcvTemp[counter + 1];
                 // Bitmap bytes go in B, G, R order, so red is stored at offset +2.
                 rgbValues[ii + 2] = (byte)chkm(R);
                 rgbValues[ii + 1] = (byte)chkm(G);
                 rgbValues[ii] = (byte)chkm(B);
                 ii = ii + 3;
 
-                aa = rsvTemp[counter];
-                bb = rsvTemp[counter + 2];
-                cc = rsvTemp[counter + 3];
+                aa = rcvTemp[counter];
+                bb = rcvTemp[counter + 2];
+                cc = rcvTemp[counter + 3];
 
 
                 R = (1.164 * (cc - 16) + 1.596 * (bb - 128));
                 G = (1.164 * (cc - 16) - 0.391 * (aa - 128) - 0.813 * (bb - 128));
                 B = (1.164 * (cc - 16) + 2.018 * (aa - 128));
 
-                oldValue[counter + 3] = rsvTemp[counter + 3];
+                oldValue[counter + 3] = rcvTemp[counter + 3];
                 rgbValues[ii + 2] = (byte)chkm(R);
                 rgbValues[ii + 1] = (byte)chkm(G);
                 rgbValues[ii] = (byte)chkm(B);
@@ -227,7 +227,7 @@ namespace ZalreRia
                 for (int j = 0; j < 79; j += 2)
                 {
                     //色相、彩度による皮膚色抽出//色相hueで皮膚色の範囲を限定する
-                    if ((chkHue(rsvTemp[ii], rsvTemp[ii + 2]) == 1))
+                    if ((chkHue(rcvTemp[ii], rcvTemp[ii + 2]) == 1))
                     {
                         
                         work[i, j] = 255;
@@ -369,8 +369,8 @@ namespace ZalreRia
  
             double b1 = 0, a1 = 0, a2 = 0, direc;
 
-            a1 = rsvTemp[20 * 160 + 60 ];
-            a2 = rsvTemp[20 * 160 + 62 ];
+            a1 = rcvTemp[20 * 160 + 60 ];
+            a2 = rcvTemp[20 * 160 + 62 ];
             a1 = a1 - 128; a2 = a2 - 128;
             b1 = Math.Atan2(a2, a1) / 3.14 * 180;
             // Changes the range from -180..180 to 0..360.
@@ -381,8 +381,8 @@ namespace ZalreRia
             {
                 for (int j = 60; j < 100; j+=4)
                 {
-                    a1 = rsvTemp[i * 160 + j];
-                    a2 = rsvTemp[i * 160 + j + 2 ];
+                    a1 = rcvTemp[i * 160 + j];
+                    a2 = rcvTemp[i * 160 + j + 2 ];
                     a1 = a1 - 128; a2 = a2 - 128;
                     direc = Math.Atan2(a2, a1) / 3.14 * 180;
                     if (direc < 0) direc = 360 + direc;
@@ -400,14 +400,14 @@ namespace ZalreRia
         /// A pixel begins a new outline when it is set, not yet labelled, has at least one
         /// 4-neighbour set, and the pixel to its left is clear.
         /// </summary>
-        private void boder8(byte[,] w1, byte[,] w2)
+        private void border8(byte[,] w1, byte[,] w2)
         {
             for (int i = 0; i < 60; i++)
                 for (int j = 0; j < 80; j++)
                     w2[i, j] = 0;
 
 
-            boderNum=0; 
+            borderNum=0; 
             for (int i = 1; i < 59; i++)
                 for (int j = 1; j < 79; j++)
                 {
@@ -420,8 +420,8 @@ namespace ZalreRia
                         {
                             if(w1[i,j-1]==0)
                             {
-                                boderNum=boderNum+1;
-                                drawBoder8(i, j, w1,w2);
+                                borderNum=borderNum+1;
+                                drawBorder8(i, j, w1,w2);
                             }
 
 
@@ -431,7 +431,7 @@ namespace ZalreRia
 
 
 
-            textBox1.Text = boderNum.ToString();
+            textBox1.Text = borderNum.ToString();
 
         }
 
@@ -440,127 +440,127 @@ namespace ZalreRia
         /// order and labelling each pixel it leaves. The walk ends only when it comes back to the
         /// start pixel.
         /// </summary>
-        private void drawBoder8(int yy,int xx,byte [,] ww1,byte [,] ww2)
+        private void drawBorder8(int yy,int xx,byte [,] ww1,byte [,] ww2)
         {
-            boderDir=0;
-            int NowSer,NowRow,straight,obliQue;
+            borderDir=0;
+            int NowCol,NowRow,straight,oblique;
 
 
-            NowSer=xx;NowRow=yy;
-            straight=0;obliQue=0;
+            NowCol=xx;NowRow=yy;
+            straight=0;oblique=0;
             // The label is a byte, so from 256 outlines upward the number wraps.
-            ww2[ NowRow, NowSer ] =(byte) boderNum;
+            ww2[ NowRow, NowCol ] =(byte) borderNum;
 
             do
             {
-                switch(boderDir)
+                switch(borderDir)
                 {
                     case 0:
-                        if (ww1[ NowRow + 1 ,NowSer ] == 255)
+                        if (ww1[ NowRow + 1 ,NowCol ] == 255)
                         {
 
-                            ww2[ NowRow ,NowSer ] = (byte)boderNum;
+                            ww2[ NowRow ,NowCol ] = (byte)borderNum;
                             // After each step, the search starts from the direction turned back
                             // toward the outside of the area.
-                            boderDir = 6;
+                            borderDir = 6;
                             straight =straight + 1;
                             NowRow=NowRow+1;
                         }
-                        else boderDir = 1;
+                        else borderDir = 1;
 
                         break;
                     case 1:
-                        if (ww1[ NowRow + 1 ,NowSer + 1 ] == 255)
+                        if (ww1[ NowRow + 1 ,NowCol + 1 ] == 255)
                         {
-                            ww2[ NowRow ,NowSer ] = (byte)boderNum;
-                            boderDir = 7;
+                            ww2[ NowRow ,NowCol ] = (byte)borderNum;
+                            borderDir = 7;
 
-                            obliQue =obliQue + 1;
+                            oblique =oblique + 1;
                             NowRow=NowRow+1;
-                            NowSer=NowSer+1;
+                            NowCol=NowCol+1;
                         }
-                        else boderDir = 2;
+                        else borderDir = 2;
 
                         break;
                     case 2:
-                        if (ww1[ NowRow ,NowSer + 1 ] == 255)
+                        if (ww1[ NowRow ,NowCol + 1 ] == 255)
                         {
-                             ww2[ NowRow ,NowSer ] = (byte)boderNum;
-                             boderDir = 0;
+                             ww2[ NowRow ,NowCol ] = (byte)borderNum;
+                             borderDir = 0;
                              straight= straight + 1;
-                            NowSer=NowSer+1;
+                            NowCol=NowCol+1;
                         }
-                        else boderDir = 3;
+                        else borderDir = 3;
 
                         break;
                     case 3:
-                        if (ww1[  NowRow - 1 ,NowSer + 1 ] == 255)
+                        if (ww1[  NowRow - 1 ,NowCol + 1 ] == 255)
                         {
-                             ww2[ NowRow ,NowSer ] = (byte)boderNum;
-                             boderDir = 1;
-                             obliQue = obliQue + 1;
-                            NowSer=NowSer+1;
+                             ww2[ NowRow ,NowCol ] = (byte)borderNum;
+                             borderDir = 1;
+                             oblique = oblique + 1;
+                            NowCol=NowCol+1;
                             NowRow=NowRow-1;
                         }
-                        else boderDir = 4;
+                        else borderDir = 4;
 
                         break;
                     case 4:
-                        if (ww1[  NowRow - 1 ,NowSer ] == 255)
+                        if (ww1[  NowRow - 1 ,NowCol ] == 255)
                         {
-                             ww2[ NowRow ,NowSer ] = (byte)boderNum;
-                             boderDir = 2;
+                             ww2[ NowRow ,NowCol ] = (byte)borderNum;
+                             borderDir = 2;
                              straight =straight + 1;
 
                             NowRow=NowRow-1;
                         }
-                        else boderDir = 5;
+                        else borderDir = 5;
 
                         break;
                     case 5:
-                        if (ww1[  NowRow - 1 ,NowSer - 1 ] == 255)
+                        if (ww1[  NowRow - 1 ,NowCol - 1 ] == 255)
                         {
-                             ww2[ NowRow ,NowSer ] = (byte)boderNum;
-                             boderDir = 3;
-                             obliQue = obliQue + 1;
+                             ww2[ NowRow ,NowCol ] = (byte)borderNum;
+                             borderDir = 3;
+                             oblique = oblique + 1;
 
-                            NowSer=NowSer-1;
+                            NowCol=NowCol-1;
                             NowRow=NowRow-1;
                         }
-                        else boderDir = 6;
+                        else borderDir = 6;
 
                         break;
                     case 6:
-                        if (ww1[ NowRow ,NowSer  - 1] == 255)
+                        if (ww1[ NowRow ,NowCol  - 1] == 255)
                         {
-                             ww2[ NowRow ,NowSer ] =(byte) boderNum;
-                             boderDir = 4;
+                             ww2[ NowRow ,NowCol ] =(byte) borderNum;
+                             borderDir = 4;
                              straight = straight + 1;
 
-                            NowSer=NowSer-1;
+                            NowCol=NowCol-1;
                         }
-                        else boderDir = 7;
+                        else borderDir = 7;
 
                         break;
                     case 7:
-                        if (ww1[ NowRow + 1 ,NowSer  - 1] == 255)
+                        if (ww1[ NowRow + 1 ,NowCol  - 1] == 255)
                         {
-                             ww2[ NowRow ,NowSer ] = (byte)boderNum;
-                             boderDir = 5;
-                             obliQue = obliQue + 1;
+                             ww2[ NowRow ,NowCol ] = (byte)borderNum;
+                             borderDir = 5;
+                             oblique = oblique + 1;
 
-                            NowSer=NowSer-1;
+                            NowCol=NowCol-1;
                             NowRow=NowRow+1;
                         }
-                        else boderDir = 0;
+                        else borderDir = 0;
 
                         break;
 
                 }
-            } while (NowSer != xx || NowRow != yy);
+            } while (NowCol != xx || NowRow != yy);
             // Diagonal steps count as 1.41, so 10 straight steps and 5 diagonal ones give 10 + 705
             // / 100 = 17.
-            boderLength[boderNum] = straight + ((obliQue * 141) / 100);
+            borderLength[borderNum] = straight + ((oblique * 141) / 100);
         }
 
 
