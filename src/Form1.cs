@@ -171,7 +171,7 @@ namespace ZalreRia
         /// </summary>
         private void setYUV()
         {
-             double aa, bb, cc, R, G, B;
+             double Cb, Cr, Y, R, G, B;
              int ii = 0;
 
             for (int counter = 0; counter < length; counter += 4)
@@ -181,34 +181,34 @@ namespace ZalreRia
                 // G = 1.164(Y - 16) - 0.391(Cb - 128) - 0.813(Cr - 128)
                 // B = 1.164(Y - 16) + 2.018(Cb - 128) 
 
-                aa = rcvTemp[counter];
-                cc = rcvTemp[counter + 1];
-                bb = rcvTemp[counter + 2];
+                Cb = rcvTemp[counter];
+                Y = rcvTemp[counter + 1];
+                Cr = rcvTemp[counter + 2];
    
-                R    = (1.164 * (cc - 16) + 1.596 * (bb - 128));
-                G    = (1.164 * (cc - 16) - 0.391 * (aa - 128) - 0.813 * (bb - 128));
-                B    = (1.164 * (cc - 16) + 2.018 * (aa - 128));
+                R    = (1.164 * (Y - 16) + 1.596 * (Cr - 128));
+                G    = (1.164 * (Y - 16) - 0.391 * (Cb - 128) - 0.813 * (Cr - 128));
+                B    = (1.164 * (Y - 16) + 2.018 * (Cb - 128));
 
                 oldValue[counter + 1] = rcvTemp[counter + 1];
                 // Bitmap bytes go in B, G, R order, so red is stored at offset +2.
-                rgbValues[ii + 2] = (byte)chkm(R);
-                rgbValues[ii + 1] = (byte)chkm(G);
-                rgbValues[ii] = (byte)chkm(B);
+                rgbValues[ii + 2] = (byte)clip(R);
+                rgbValues[ii + 1] = (byte)clip(G);
+                rgbValues[ii] = (byte)clip(B);
                 ii = ii + 3;
 
-                aa = rcvTemp[counter];
-                bb = rcvTemp[counter + 2];
-                cc = rcvTemp[counter + 3];
+                Cb = rcvTemp[counter];
+                Cr = rcvTemp[counter + 2];
+                Y = rcvTemp[counter + 3];
 
 
-                R = (1.164 * (cc - 16) + 1.596 * (bb - 128));
-                G = (1.164 * (cc - 16) - 0.391 * (aa - 128) - 0.813 * (bb - 128));
-                B = (1.164 * (cc - 16) + 2.018 * (aa - 128));
+                R = (1.164 * (Y - 16) + 1.596 * (Cr - 128));
+                G = (1.164 * (Y - 16) - 0.391 * (Cb - 128) - 0.813 * (Cr - 128));
+                B = (1.164 * (Y - 16) + 2.018 * (Cb - 128));
 
                 oldValue[counter + 3] = rcvTemp[counter + 3];
-                rgbValues[ii + 2] = (byte)chkm(R);
-                rgbValues[ii + 1] = (byte)chkm(G);
-                rgbValues[ii] = (byte)chkm(B);
+                rgbValues[ii + 2] = (byte)clip(R);
+                rgbValues[ii + 1] = (byte)clip(G);
+                rgbValues[ii] = (byte)clip(B);
                 ii = ii + 3;
 
             }
@@ -349,13 +349,13 @@ namespace ZalreRia
         /// </summary>
         private int chkHue(double myCb,double myCr)
         {
-            int hue22=0;
-            double b1,a1,direc;
-            b1=myCb-128;
-            a1=myCr-128;
-            direc = Math.Atan2(a1, b1) / 3.14 * 180;
-            if(direc>100&&direc<150 )hue22=1;
-            return hue22;
+            int skin=0;
+            double cb,cr,direc;
+            cb=myCb-128;
+            cr=myCr-128;
+            direc = Math.Atan2(cr, cb) / 3.14 * 180;
+            if(direc>100&&direc<150 )skin=1;
+            return skin;
         }
  
 
@@ -367,31 +367,31 @@ namespace ZalreRia
         {
 
  
-            double b1 = 0, a1 = 0, a2 = 0, direc;
+            double hue = 0, cb = 0, cr = 0, direc;
 
-            a1 = rcvTemp[20 * 160 + 60 ];
-            a2 = rcvTemp[20 * 160 + 62 ];
-            a1 = a1 - 128; a2 = a2 - 128;
-            b1 = Math.Atan2(a2, a1) / 3.14 * 180;
+            cb = rcvTemp[20 * 160 + 60 ];
+            cr = rcvTemp[20 * 160 + 62 ];
+            cb = cb - 128; cr = cr - 128;
+            hue = Math.Atan2(cr, cb) / 3.14 * 180;
             // Changes the range from -180..180 to 0..360.
-            if (b1 < 0) b1 = 360 + b1;
+            if (hue < 0) hue = 360 + hue;
 
 
             for (int i = 20; i < 40;i++ )
             {
                 for (int j = 60; j < 100; j+=4)
                 {
-                    a1 = rcvTemp[i * 160 + j];
-                    a2 = rcvTemp[i * 160 + j + 2 ];
-                    a1 = a1 - 128; a2 = a2 - 128;
-                    direc = Math.Atan2(a2, a1) / 3.14 * 180;
+                    cb = rcvTemp[i * 160 + j];
+                    cr = rcvTemp[i * 160 + j + 2 ];
+                    cb = cb - 128; cr = cr - 128;
+                    direc = Math.Atan2(cr, cb) / 3.14 * 180;
                     if (direc < 0) direc = 360 + direc;
-                    b1 =(b1+direc)/2;
+                    hue =(hue+direc)/2;
                 }
 
             }
 
-            textBox1.Text = b1.ToString();
+            textBox1.Text = hue.ToString();
         
         }
    
@@ -568,7 +568,7 @@ namespace ZalreRia
     #region "helper functions"
 
         //0～255の範囲にクリップする
-        private double chkm(double myA)
+        private double clip(double myA)
         {
             double temp;
 
