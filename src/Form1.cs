@@ -222,7 +222,7 @@ namespace ZalreRia
         private void skinColorDetect()
         {
             int ii = 0;
-            for (int i = 0; i < 60; i++)
+            for (int i = 0; i < pictureHeight; i++)
             {
                 for (int j = 0; j < 79; j += 2)
                 {
@@ -252,8 +252,8 @@ namespace ZalreRia
             // 3x3のいずれかにデータがあれば、255を代入する
 
             // 1ピクセルごとに3x3のデータを確認。
-            for (int i = 0; i < 60; i++)
-                for (int j = 0; j < 80; j++)
+            for (int i = 0; i < pictureHeight; i++)
+                for (int j = 0; j < pictureWidth; j++)
                 {
                     w2[i, j] = 0;
                     // Border pixels have no full 3x3 neighbourhood and always stay 0, which keeps
@@ -279,8 +279,8 @@ namespace ZalreRia
             // 3x3のすべてにデータがあれば、255を代入する
 
             // 1ピクセルごとに3x3のデータを確認。
-            for (int i = 0; i < 60; i++)
-                for (int j = 0; j < 80; j++)
+            for (int i = 0; i < pictureHeight; i++)
+                for (int j = 0; j < pictureWidth; j++)
                 {
                     w2[i, j] = 0;
                     if (j == 0 || j == 79 || i == 0 || i == 59) { }
@@ -326,8 +326,8 @@ namespace ZalreRia
         {
             int ii=0;
             // データを24bit情報に反映
-            for (int i = 0; i < 60; i++)
-                for (int j = 0; j < 80; j++)
+            for (int i = 0; i < pictureHeight; i++)
+                for (int j = 0; j < pictureWidth; j++)
                 {
                     if(w[i,j]!=0 )
                     {
@@ -402,8 +402,8 @@ namespace ZalreRia
         /// </summary>
         private void border8(byte[,] w1, byte[,] w2)
         {
-            for (int i = 0; i < 60; i++)
-                for (int j = 0; j < 80; j++)
+            for (int i = 0; i < pictureHeight; i++)
+                for (int j = 0; j < pictureWidth; j++)
                     w2[i, j] = 0;
 
 
